@@ -424,8 +424,7 @@ J:				ckb.RewriteCb(C.p, cur_content.GetRange(i, cur_content.Count-i).ToArray())
 				}
 				// The key is a prefix of this edge. The node is reused for the key and its old
 				// tail, group lists and children move into a new child C2. Setting LstC on C2
-				// before Clear assumes the list is shared by reference; it is the only copy of the
-				// children.
+				// takes a copy of the list, so clearing the node's own list keeps C2's children.
 				ACL C2 = new ACL{ b = cur_associate.GetRange(i, cur_associate.Count-i).ToArray(), l = c.l, LstC = c.LstC };
 				c.b = associate.ToArray();
 				c.l = LstGroupId;
@@ -571,7 +570,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 			}
 			else{
 				long p = _GetPosByAssociate(0, Attr.b, ckbTheme);
-				if(p != -1){
+				if(p != -1 && ckbTheme.Read_l(p) != null){
 					ACL ACThemeList = new ACL{ b = Attr.b };
 					//GroupIdを見つける
 					foreach(List<uint> GroupId in ckbTheme.Read_l(p) as List<List<uint>>){
@@ -608,10 +607,9 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 				}
 			}
 			else{
-				// An exact lookup returns the deepest node reached rather than null. Only a node
-				// holding group lists counts as a hit.
+				// Only a node where the key ends and that holds group lists counts as a hit.
 				ACL C = _GetByAssociate(acTheme, Attr.b);
-				if(C.l != null){
+				if(C != null && C.l != null){
 					ACL ACThemeList = new ACL{ b = Attr.b };
 					//GroupIdを見つける
 					List<List<uint>> LstGroupId = C.l as List<List<uint>>;
@@ -744,8 +742,8 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 
 	/// <summary>
 	/// Prefix lookup. The match may end partway through an edge, and LstByte accumulates the path
-	/// bytes as it goes. For example, with the edge "abc" and the query "ab", it returns that node
-	/// with n = "ab".
+	/// bytes as it goes, the whole edge where the match ends. For example, with the edge "abc" and
+	/// the query "ab", it returns that node with n = "abc".
 	/// </summary>
 	private static ACL _GetPosByMaskAssociate(long p, byte[] associate, CKBL ckb, List<byte> LstByte){
 		if(associate == null || associate.Length == 0){
@@ -759,7 +757,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 					for(int i=0;i<associate.Length;i++){
 						if(associate[i] != cur_associate[i]) return null;
 					}
-					LstByte.AddRange(associate);
+					LstByte.AddRange(cur_associate);
 					ACL C1 = new ACL{ n = LstByte, l = ckb.Read_l(Attr.p), p = Attr.p };
 					return C1;
 				}
@@ -779,8 +777,8 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 	}
 
 	/// <summary>
-	/// Returns C itself on a mismatch, so callers cannot tell a miss from a hit on a node that has
-	/// no data.
+	/// Exact lookup in an in-memory tree. It returns null when the key diverges or is missing, and
+	/// returns C itself for an empty key.
 	/// </summary>
 	private static ACL _GetByAssociate(ACL C, byte[] associate){
 		if(associate == null || associate.Length == 0) return C;
@@ -789,7 +787,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 				if(c.b.Length == associate.Length){
 					//完全に一致する
 					for(int i=0;i<c.b.Length;i++){
-						if(associate[i] != c.b[i]) return C;
+						if(associate[i] != c.b[i]) return null;
 					}
 					return c;
 				}
@@ -797,7 +795,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 					//もっと下層を見る
 					int j;
 					for(j=0;j<c.b.Length;j++){
-						if(associate[j] != c.b[j]) return C;
+						if(associate[j] != c.b[j]) return null;
 					}
 					byte[] new_target = new byte[associate.Length - c.b.Length];
 					for(int i=0;i<new_target.Length;i++) new_target[i]=associate[i+c.b.Length];
@@ -805,7 +803,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 				}
 			}
 		}
-		return C;
+		return null;
 	}
 
 	/// <summary>
@@ -823,7 +821,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 					for(int i=0;i<associate.Length;i++){
 						if(associate[i] != c.b[i]) return null;
 					}
-					LstByte.AddRange(associate);
+					LstByte.AddRange(c.b);
 					c.n = LstByte;
 					return c;
 				}
