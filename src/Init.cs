@@ -209,7 +209,7 @@ public class Init : MonoBehaviour
 // key
             if(Input.GetKeyDown(KeyCode.Escape))    Escape();
             else if(Input.GetKeyDown(KeyCode.Q))    Quit();
-            else if(Input.GetKeyDown(KeyCode.Backspace))    Backspace();
+            else if(Input.GetKeyDown(KeyCode.Backspace))    fBackspace = true;
             else if(Input.GetKeyDown(KeyCode.H))    fQuestion = true;
             else if(Input.GetKeyDown(KeyCode.RightArrow))    fRight = true;
             else if(Input.GetKeyDown(KeyCode.LeftArrow))    fLeft = true;
@@ -677,8 +677,9 @@ public class Init : MonoBehaviour
         if(fError)
         {
             fError                                  = false;
+            fErrorUpdate                            = false;
             // Hides both error panels and parks their text; it runs only once per error because
-            // fError is cleared.
+            // fError is cleared, and the next failure in Update shows its panel again.
             GO.OFFrepUpdate();
             LstSMBLtoHeap(CLstStrUpdate);
             GO.OFFrepStart();
