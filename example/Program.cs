@@ -87,10 +87,11 @@ class Program
         Camera camera                               = Camera.main;
         Vector3 c                                   = camera.transform.position;
         Console.WriteLine($"camera {c.x:0.##} {c.y:0.##}");
+        // a row is in view when its height is, and then it is printed whole
         var shown                                   = GameObject.scene
             .Select(go => (go, px: camera.WorldToScreenPoint(go.transform.position)))
-            .Where(s => s.px.x >= 0 && s.px.x < Camera.screenWidth && s.px.y >= 0 && s.px.y < Camera.screenHeight).ToList();
-        foreach(var s in shown.Where(s => s.go.GetComponent<SpriteRenderer>() != null))
+            .Where(s => s.px.y >= 0 && s.px.y < Camera.screenHeight).ToList();
+        foreach(var s in shown.Where(s => s.go.GetComponent<SpriteRenderer>() != null && s.px.x >= 0 && s.px.x < Camera.screenWidth))
             Console.WriteLine($"sprite {s.go.name} {s.px.x:0} {s.px.y:0}");
         foreach(var row in shown.Where(s => s.go.GetComponent<TextMesh>() != null).GroupBy(s => (int)Math.Round(s.px.y)).OrderByDescending(g => g.Key))
         {

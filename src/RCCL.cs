@@ -556,8 +556,8 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 				if(C != null){
 					ACL acRet = new ACL();
 					// C.n holds the full path bytes up to the matched node. The matched node is
-					// listed first, in case a key itself ends there.
-					acRet.C = new ACL{ l = C.l, b = (C.n as List<byte>).ToArray() };
+					// listed first when a key itself ends there.
+					if(C.l != null) acRet.C = new ACL{ l = C.l, b = (C.n as List<byte>).ToArray() };
 					ckbTheme.GetAllLst_l(C.p, acRet, C.n as List<byte>);
 					foreach(ACL Ret in acRet.LstC){							//Ret.b + GroupId(List)
 						ACL ACThemeList = new ACL{ b = Ret.b };
@@ -595,7 +595,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 				ACL C = _GetByMaskAssociate(acTheme, Attr.b, new List<byte>());
 				if(C != null){
 					ACL acRet = new ACL();
-					acRet.C = new ACL{ l = C.l, b = (C.n as List<byte>).ToArray() };
+					if(C.l != null) acRet.C = new ACL{ l = C.l, b = (C.n as List<byte>).ToArray() };
 					_GetAllLst_l(C, acRet, C.n as List<byte>);
 					foreach(ACL Ret in acRet.LstC){							//Ret.b + GroupId(List)
 						ACL ACThemeList = new ACL{ b = Ret.b };

@@ -127,8 +127,8 @@ public class RCCLTests {
 		RCCL split = Dic(null, "apple=яблуко", "apricot=абрикоса");
 		Assert.Equal("", Search(split, null, "ap"));
 		Assert.Equal("", Search(split, "ACL", "ap"));
-		// the node where the query ends is listed first, with no groups where no key ends there
-		Assert.Equal("ap=;apple=яблуко;apricot=абрикоса", Search(split, "mask", "ap"));
+		Assert.Equal("apple=яблуко;apricot=абрикоса", Search(split, "mask", "ap"));
+		Assert.Equal("apple=яблуко;apricot=абрикоса", Search(split, "maskACL", "a"));
 	}
 
 	[Fact]
