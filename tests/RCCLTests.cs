@@ -92,23 +92,28 @@ public class RCCLTests {
 		RCCL pos = Dic(null, Fruit), acl = Dic("ACL", Fruit);
 		foreach(string mode in new[]{ null, "mask", "ACL", "maskACL" }) Assert.Equal(Search(pos, mode, "ap", "bear"), Search(acl, mode, "ap", "bear"));
 		Assert.Equal(pos.GetCrypt(), acl.GetCrypt());
+		// a key registered again gains only the groups that it doesn't have
+		acl.AssociateGroupContent(Words("all", "ACL", "ap=ап2|ап"));
+		pos.AssociateGroupContent(Words("all", null, "ap=ап2|ап"));
+		Assert.Equal("ap=ап|ап2", Search(acl, "ACL", "ap"));
+		Assert.Equal("ap=ап|ап2", Search(pos, null, "ap"));
 		// contents registered alone, then a key pointing at their ids
 		ACL CLst = new ACL{ C = new ACL{ t = "C", b = ACL.ToBA("кіт") } };
 		CLst.C = new ACL{ t = "C", b = ACL.ToBA("a") };
 		pos.AddToCrypt(CLst);
 		List<uint> ids = CLst.l as List<uint>;
-		Assert.Equal(new uint[]{ 7, 8 }, ids);
+		Assert.Equal(new uint[]{ 8, 9 }, ids);
 		pos.AddAssociate(new ACL{ text = "all", C = new ACL{ t = "A", b = ACL.ToBA("cat"), l = new List<List<uint>>{ ids } } });
 		Assert.Equal("cat=кітa", Search(pos, null, "cat"));
 		// ids stay unique after a save and reopen, and the same bytes keep their id
 		RCCL again = new RCCL(pos.ToCKB());
-		ACL w = Words("all", null, "dog=пес|кіт", "x=b");
+		ACL w = Words("all", null, "dog=пес|кіт|пес", "x=b");
 		again.AssociateGroupContent(w);
-		Assert.Equal(new uint[]{ 9 }, w.LstC[0].LstC[0].l as List<uint>);
-		Assert.Equal(new uint[]{ 7 }, w.LstC[0].LstC[1].l as List<uint>);
+		Assert.Equal(new uint[]{ 10 }, w.LstC[0].LstC[0].l as List<uint>);
+		Assert.Equal(new uint[]{ 8 }, w.LstC[0].LstC[1].l as List<uint>);
 		Assert.Equal(new uint[]{ 0x62FFFFFF }, w.LstC[1].LstC[0].l as List<uint>);
 		Assert.Equal(ACL.ToBA("b"), again.GetContent(0x62FFFFFF));
-		Assert.Equal("x=b", Search(again, "ACL", "x"));
+		Assert.Equal("x=b;dog=пес|кіт", Search(again, "ACL", "x", "dog"));
 	}
 
 	[Fact]
