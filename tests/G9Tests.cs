@@ -12,11 +12,16 @@ public class G9Server : IDisposable {
 	public readonly string Proxy;
 	readonly Process server;
 
-	public G9Server(){
+	public static int FreePort(){
 		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 		free.Start();
 		int port = ((IPEndPoint)free.LocalEndpoint).Port;
 		free.Stop();
+		return port;
+	}
+
+	public G9Server(){
+		int port = FreePort();
 		server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "G9Server.dll") + "\" --urls http://127.0.0.1:" + port){ RedirectStandardOutput = true });
 		for(Stopwatch sw = Stopwatch.StartNew(); sw.Elapsed.TotalSeconds < 60; System.Threading.Thread.Sleep(200)){
 			try{ using(new TcpClient("127.0.0.1", port)) break; }catch(SocketException){ }
@@ -71,11 +76,7 @@ public class G9Tests : IClassFixture<G9Server> {
 
 	[Fact]
 	public void WithTheServerStoppedTranslateShowsTheConnectionError(){
-		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		string closed = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
-		free.Stop();
-		string[] s = Screen.Run(Translate + Type("ca") + Translate + "click 88 722\n", "", closed);
+		string[] s = Screen.Run(Translate + Type("ca") + Translate + "click 88 722\n", "", "http://127.0.0.1:" + G9Server.FreePort());
 		Assert.Null(Screen.Row(s[1], 357));
 		Assert.StartsWith("Connection refused", Screen.Row(s[5], 357));
 		Assert.Null(Screen.Row(s[6], 357));
