@@ -17,8 +17,8 @@ class G9Server {
 		string file = Path.Combine(dir, "-DictionaryAll.rccl");
 		if(!File.Exists(file)) File.WriteAllBytes(file, FromWords(File.ReadAllLines(Path.Combine(dir, "words.txt"))).ToCKB());
 		WebApplication app = WebApplication.Create(args);
-		app.MapPost("/gtk/{**call}", (HttpRequest req) => {
-			using(StreamReader reader = new StreamReader(req.Body)) return Answer(reader.ReadToEndAsync().Result);
+		app.MapPost("/gtk/{**call}", async (HttpRequest req) => {
+			using(StreamReader reader = new StreamReader(req.Body)) return Answer(await reader.ReadToEndAsync());
 		});
 		app.Run();
 	}
