@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
+using static Screen;
 
 // Starts the dictionary server stand-in on a free port of this machine; the example reaches it
 // through http_proxy.
@@ -33,14 +34,12 @@ public class G9Server : IDisposable {
 }
 
 public class G9Tests : IClassFixture<G9Server> {
-	const string Input = "click 300 631\n", Translate = "click 240 593\n", Info = "click 240 699\n";
 	readonly string proxy;
-	static readonly string keyboard = Screen.Run(Input)[1];
 
 	public G9Tests(G9Server server){ proxy = server.Proxy; }
 
 	static string Type(string text){
-		return Input + string.Concat(text.Select(ch => ch == ' ' ? Screen.Key(keyboard, "Enter", '_') : ch == '\b' ? Screen.Key(keyboard, "Enter", '-') : Screen.Key(keyboard, ch.ToString(), ch)));
+		return Input + string.Concat(text.Select(ch => ch == ' ' ? Screen.Key(Keyboard, "Enter", '_') : ch == '\b' ? Screen.Key(Keyboard, "Enter", '-') : Screen.Key(Keyboard, ch.ToString(), ch)));
 	}
 
 	// The translation area from its first line at pixel 547 down, a line each 0.34 world units.

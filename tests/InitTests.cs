@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using Xunit;
+using static Screen;
 
 public class InitTests {
-	const string Input = "click 300 631\n", Translate = "click 240 593\n", Info = "click 240 699\n";
-
 	[Fact]
 	public void StartShowsTheVersionAndTheButtons(){
 		string screen = Screen.Run("")[0];
@@ -18,7 +17,7 @@ public class InitTests {
 
 	[Fact]
 	public void TypingOnTheKeyboard(){
-		string open = Screen.Run(Input)[1];
+		string open = Keyboard;
 		Assert.Contains("sprite keyboard 240 281", open);
 		Assert.Contains("sprite marker 80 631", open);
 		Assert.Equal(" q  w  e  r  t  y  u  i  o  p", Screen.Row(open, 426));
@@ -62,7 +61,7 @@ public class InitTests {
 
 	[Fact]
 	public void AFailingFrameShowsItsMessageUntilAButtonClick(){
-		string[] s = Screen.Run(Info + "click 88 722\n" + Info + Input + Screen.Key(Screen.Run(Input)[1], "1  2", '7') + Translate);
+		string[] s = Screen.Run(Info + "click 88 722\n" + Info + Input + Screen.Key(Keyboard, "1  2", '7') + Translate);
 		Assert.Contains("sprite repUpdate", s[1]);
 		Assert.StartsWith("Name or service not known", Screen.Row(s[1], 357));
 		Assert.DoesNotContain("sprite repUpdate", s[2]);

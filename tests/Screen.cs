@@ -6,6 +6,10 @@ using System.Linq;
 // Runs the example, the engine's part that joins Init as the engine does, with commands on standard
 // input, and reads the screens that it prints.
 public static class Screen {
+	public const string Input = "click 300 631\n", Translate = "click 240 593\n", Info = "click 240 699\n";
+	// The screen with the keyboard open, where Key finds its keys.
+	public static readonly string Keyboard = Run(Input)[1];
+
 	public static string[] Run(string commands, string args = "", string proxy = null){
 		ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" " + args){ RedirectStandardInput = true, RedirectStandardOutput = true };
 		foreach(string v in new[]{ "http_proxy", "HTTP_PROXY", "all_proxy", "ALL_PROXY" }) psi.Environment.Remove(v);
