@@ -172,7 +172,7 @@ public class Init : MonoBehaviour
                         }
                     }
                 }
-                else if(phase == TouchPhase.Ended)
+                else if(phase == TouchPhase.Ended || phase == TouchPhase.Canceled)
                 {
                     fTouch                          = false;
                 }
@@ -691,8 +691,7 @@ public class Init : MonoBehaviour
     {
         if(fTouch)
         {
-            // fTouch is cleared on TouchPhase.Ended. If touchCount falls to zero without that
-            // phase, GetTouch(0) can throw here, and Update's catch shows the error panel.
+            // fTouch is cleared on TouchPhase.Ended or Canceled, the last phase of a touch.
             var touch                               = Input.GetTouch(0);
             Vector3 position                        = touch.position;
             // A drag moves the camera 1 world unit per 50 pixels, opposite to the finger, clamped
@@ -753,17 +752,18 @@ public class Init : MonoBehaviour
     public static ACL PostG9(ACL Creq)
     {
       // The request is encoded with CKBL in mode modeG9, Base64-encoded, and sent as a form body
-      // starting with '='. The call is synchronous and blocks the frame until the reply arrives.
+      // starting with '='. The call is synchronous and blocks the frame until the reply arrives;
+      // the streams and the response are closed even when the connection fails midway.
       byte[]        data                            = Encoding.UTF8.GetBytes("=" + Convert.ToBase64String(new CKBL(Creq, modeG9).ToCKB()));
       WebRequest    request                         = WebRequest.Create("http://dictionary.example/gtk/g9");
       request.Method                                = "POST";
       request.ContentType                           = "application/x-www-form-urlencoded";
       request.ContentLength                         = data.Length;
-      Stream        stream                          = request.GetRequestStream();
+      using Stream  stream                          = request.GetRequestStream();
       stream.Write(data, 0, data.Length);
       stream.Close();
-      WebResponse   response                        = request.GetResponse();
-      Stream        dataStream                      = response.GetResponseStream();
+      using WebResponse response                    = request.GetResponse();
+      using Stream  dataStream                      = response.GetResponseStream();
       StreamReader  reader                          = new StreamReader(dataStream);
       // Quote characters are stripped before Base64 decoding, since the reply body may come as a
       // quoted string.
