@@ -119,8 +119,7 @@ public class RCCLTests {
 	[Fact]
 	public void SearchModesFindStoredWordsAndNothingElse(){
 		RCCL r = Dic(null, Fruit);
-		Assert.Equal("ap=ап;bear=ведмідь|нести", Search(r, null, "ap", "bear", "apx", "app", "apricoz", "apricxtz", "a", "z"));
-		Assert.Equal("ap=ап;bear=ведмідь|нести", Search(r, "ACL", "ap", "bear", "apx", "app", "apricoz", "apricxtz", "a", "z"));
+		foreach(string mode in new[]{ null, "ACL" }) Assert.Equal("ap=ап;bear=ведмідь|нести", Search(r, mode, "ap", "bear", "apx", "app", "apricoz", "apricxtz", "a", "z"));
 		foreach(string mode in new[]{ "mask", "maskACL" }){
 			Assert.Equal("apple=яблуко;apples=яблука", Search(r, mode, "app"));
 			Assert.Equal("apple=яблуко;apples=яблука", Search(r, mode, "appl"));
