@@ -171,7 +171,7 @@ public sealed class RCCL : System.IDisposable {
 		ckbRCC.RewriteCb(posTheme, ckbTheme.ToCKB());
 		// The counter is written back as at least six hex digits; for example, 42 becomes
 		// "00002a". It must be saved with the content tree so that ids stay unique across calls.
-		ckbRCC.RewriteCl(0, Convert.ToString((long)uLastCryptId, 16).PadLeft(6, '0'));
+		ckbRCC.RewriteCl(0, Convert.ToString(uLastCryptId, 16).PadLeft(6, '0'));
 		ckbRCC.RewriteCb(0, ckbCrypt.ToCKB());
 	}
 
@@ -196,7 +196,7 @@ public sealed class RCCL : System.IDisposable {
 			if(C.b == null || C.b.Length == 0) throw new Exception("E9e");
 			_AddContent(0, new List<byte>(C.b), GroupId, ref uLastCryptId, 0, ckbCrypt);
 		}
-		ckbRCC.RewriteCl(0, Convert.ToString((long)uLastCryptId, 16).PadLeft(6, '0'));
+		ckbRCC.RewriteCl(0, Convert.ToString(uLastCryptId, 16).PadLeft(6, '0'));
 		ckbRCC.RewriteCb(0, ckbCrypt.ToCKB());
 		CLst.l = GroupId;
 	}
@@ -384,7 +384,7 @@ J:				ckb.RewriteCb(C.p, cur_content.GetRange(i, cur_content.Count-i).ToArray())
 		}
 
 		ckbRCC.RewriteCb(posTheme, new CKBL(acTheme,modeAssociate).ToCKB());
-		ckbRCC.RewriteCl(0, Convert.ToString((long)uLastCryptId, 16).PadLeft(6, '0'));
+		ckbRCC.RewriteCl(0, Convert.ToString(uLastCryptId, 16).PadLeft(6, '0'));
 		ckbRCC.RewriteCb(0, new CKBL(acCrypt,modeCrypt).ToCKB());
 	}
 
@@ -747,8 +747,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 	/// </summary>
 	private static ACL _GetPosByMaskAssociate(long p, byte[] associate, CKBL ckb, List<byte> LstByte){
 		if(associate == null || associate.Length == 0){
-			ACL C1 = new ACL{ n = LstByte, p = p };
-			return C1;	//完全に一致するものがある場合
+			return new ACL{ n = LstByte, p = p };	//完全に一致するものがある場合
 		}
 		foreach(ACL Attr in ckb.GetLstCbshort(p).LstC){
 			if(Attr.b[0] == associate[0]){
@@ -758,8 +757,7 @@ J:				C2 = new ACL{ b = cur_content.GetRange(i, cur_content.Count-i).ToArray(), 
 						if(associate[i] != cur_associate[i]) return null;
 					}
 					LstByte.AddRange(cur_associate);
-					ACL C1 = new ACL{ n = LstByte, l = ckb.Read_l(Attr.p), p = Attr.p };
-					return C1;
+					return new ACL{ n = LstByte, l = ckb.Read_l(Attr.p), p = Attr.p };
 				}
 				if(cur_associate.Length < associate.Length){
 					int j;
