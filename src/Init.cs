@@ -102,7 +102,7 @@ public class Init : MonoBehaviour
             PrintText(ver, new Vector3(-0.3f, 4.6f, 0f), CLstStrVer);
             CLstStrVer.LstC.Clear();
 // Info
-            GO.CreateSprite("Info", Res.Info, new Vector3(-0f, 4.2f, 0f), s, true);
+            GO.CreateSprite("Info", Res.Info, new Vector3(0f, 4.2f, 0f), s, true);
 // Translate
             GO.CreateSprite("Translate", Res.Translate, posTranslate, s, true);
             GO.CreateSprite("input", GO.Color_bg, posInput_bg, 2500, 50, true);
@@ -302,7 +302,7 @@ public class Init : MonoBehaviour
         Vector3 scale                               = goClick.transform.localScale;
         // Shrinks x and y by 1.2 for the press effect; z is set to the old y scale, not kept. The
         // original scale is stored in CClick.l and restored when the timer runs out.
-        goClick.transform.localScale                = new Vector3(scale.x / 1.2f, scale.y / 1.2f, scale.y - 0);
+        goClick.transform.localScale                = new Vector3(scale.x / 1.2f, scale.y / 1.2f, scale.y);
         CClick                                      = new ACL();
         CClick.k                                    = goClick;
         CClick.n                                    = animation;
@@ -393,10 +393,10 @@ public class Init : MonoBehaviour
         {
             // Removes only the last glyph of the last line, and drops that line once it is empty.
             // An empty input does nothing.
-            ACL CStr                                = (ACL) CLstStr.LstC[CLstStr.LstC.Count - 1];
+            ACL CStr                                = CLstStr.LstC[CLstStr.LstC.Count - 1];
             if(CStr.LstC.Count > 0)
             {
-                ACL CSMBL                           = (ACL)CStr.LstC[CStr.LstC.Count - 1];
+                ACL CSMBL                           = CStr.LstC[CStr.LstC.Count - 1];
                 CSMBL.t                             = "0";
                 (CSMBL.k as GameObject).transform.position = posHeapSMBL;
                 CStr.LstC.Remove(CSMBL);
