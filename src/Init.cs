@@ -328,10 +328,9 @@ public class Init : MonoBehaviour
             {
                 pos.x                               = x;
                 pos.y                              -= d;
-                // A newline closes the current line: its fields are copied into a fresh ACL that
-                // is assigned to CLstStr.C, then a new line starts at the reset x, one step d
-                // lower.
-                CLstStr.C                           = new ACL{text = CLine.text, t = CLine.t, n = CLine.n, k = CLine.k, l = CLine.l, LstC = CLine.LstC}; CLine = new ACL{l = pos};
+                // A newline closes the current line: it is added to CLstStr, then a new line
+                // starts at the reset x, one step d lower.
+                CLstStr.C                           = CLine; CLine = new ACL{l = pos};
             }
             else
             {
@@ -340,7 +339,7 @@ public class Init : MonoBehaviour
         }
         // A trailing line is added only if it has glyphs, so text ending in '\n' adds no empty
         // line.
-        if(CLine.LstC.Count > 0)     CLstStr.C      = new ACL{text = CLine.text, t = CLine.t, n = CLine.n, k = CLine.k, l = CLine.l, LstC = CLine.LstC};
+        if(CLine.LstC.Count > 0)     CLstStr.C      = CLine;
         return pos;
     }
     static Vector3 PrintSMBL(string smbl, Vector3 posSMBL, ACL CLstSMBL)
@@ -419,8 +418,7 @@ public class Init : MonoBehaviour
     {
         // Makes five separate blocking service calls, one per field, and joins their n values with
         // spaces.
-        string text                                 = "http://dictionary.example " + PostG9(new ACL{text= "Name", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Type", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Note", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Label", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Length", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n;
-        return text;
+        return "http://dictionary.example " + PostG9(new ACL{text= "Name", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Type", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Note", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Label", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n + " " + PostG9(new ACL{text= "Length", t = "RCCLG9", n = "-DictionaryAll.rccl"}).n;
     }
 // Translate
     static void InputText()
@@ -498,7 +496,7 @@ public class Init : MonoBehaviour
                 {
                     if(Csmbl.text == "_")
                     {
-                        posInput                    = PrintText(" ", posInput, CLstStrInput);
+                        PrintText(" ", posInput, CLstStrInput);
                         SetMarker();
                         return;
                     }
@@ -527,7 +525,7 @@ public class Init : MonoBehaviour
                 if(posClick.x > posKey.x - d * 0.25f && posClick.x < posKey.x + d * 0.7f &&
                     posClick.y > posKey.y - d * 0.5f && posClick.y < posKey.y + d / 3f && Csmbl.text != " ")
                 {
-                    posInput                        = PrintText(Csmbl.text, posInput, CLstStrInput);
+                    PrintText(Csmbl.text, posInput, CLstStrInput);
                     SetMarker();
                     return true;
                 }
