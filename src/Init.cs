@@ -637,7 +637,7 @@ public class Init : MonoBehaviour
                 }
                 // Adding text to a null string treats null as empty, so result stays null only
                 // when the line has no glyphs.
-                if(result != null && result != string.Empty && result.Length > 0 && result.Trim() !=string.Empty && result.Trim().Length > 0)
+                if(result != null && result.Trim().Length > 0)
                 {
                     LstSMBLtoHeap(CLstStrInput);
                     PrintText(result, posTextInput, CLstStrInput);
