@@ -766,8 +766,6 @@ public class Init : MonoBehaviour
       // Quote characters are stripped before Base64 decoding, since the reply body may come as a
       // quoted string.
       string        text = reader.ReadToEnd().Replace("\"", null);
-      dataStream.Close();
-      response.Close();
       return                                        CKBL.FromCKB(Convert.FromBase64String(text));
     }
 }
